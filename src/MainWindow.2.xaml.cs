@@ -58,7 +58,7 @@ namespace GalbeLor {
 			int rejection_key = 0;
 			if(string.IsNullOrEmpty(CreditVerificationObj.GetOfflineLicenceKey())){
 				AnalyticsData("Unable to connect with the server", false);
-				if (CustomMessageBox("Error", "Unable to connect with the server!\nPlease check your internet or network firewall.\nDo you want to Retry?", MessageBoxButton.YesNo)) {
+				if (CustomMessageBox("Error", "Unable to connect with the server!\nPlease check your internet or network firewall.\nDo you want to Retry?", (int)MessageBoxButton.YesNo)) {
 					VerifyOnlineLicenseDetails();
 				} else {
 					if(!CreditVerificationObj.IsVisible) {
@@ -188,7 +188,7 @@ namespace GalbeLor {
 			}
 			return macAddresses;
 		}
-		private string GenerateProductKey(int status,int _videoLen, string _email, string _analytics ) {			
+		private string GenerateProductKey(int status,int _videoLen, string _email = "", string _analytics = "" ) {			
 			string mac = GetMacAddress().ToUpper().PadRight(12, '0');
 			string time = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString();
 			string licencekey = CreditVerificationObj.GetLicenceKey().Trim().PadRight(36, '0');

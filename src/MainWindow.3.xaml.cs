@@ -23,7 +23,7 @@ namespace GalbeLor
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window
+    public partial class MainWindow : System.Windows.Window
     {
         private bool DecodeProductKey(string encodedData, ref int statusBit)
         {

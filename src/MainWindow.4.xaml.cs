@@ -321,7 +321,7 @@ namespace GalbeLor {
             });
         }
 
-        private void AnalyticsData(string data, bool clear) {
+        private void AnalyticsData(string data, bool clear = false) {
             this.Dispatcher.Invoke(() => {
                 if (!AnalyticsStatus) {
                     return;

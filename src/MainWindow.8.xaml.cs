@@ -270,7 +270,7 @@ namespace GalbeLor
             Menu_LicenseKey.Visibility = Visibility.Visible;
         }
 
-        bool CustomMessageBox(string _title, string _message, int _buttons, bool _error)
+        bool CustomMessageBox(string _title, string _message, int _buttons = 0, bool _error = false)
         {
             MessageAlert ca = new MessageAlert();
 

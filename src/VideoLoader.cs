@@ -483,7 +483,7 @@ namespace GalbeLor
                 {
                     myData = 10;
                 }
-                SigExportPercent?.Invoke(this, new UpdateEventArgs(myData));
+                SigExportPercent?.Invoke(this, new ExportingVideo.UpdateEventArgs(myData));
                 myframes = myframes + 1;
                 img.Dispose();
             }

@@ -1,0 +1,68 @@
+// Stand-in for OpenCvSharp.Extensions.BitmapConverter (package OpenCvSharp4.Extensions, not served
+// from the package source used here): the two calls the program makes, copying pixels between a
+// System.Drawing.Bitmap (24 or 32 bits per pixel) and a Mat (CV_8UC3 or CV_8UC4).
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+
+namespace OpenCvSharp.Extensions
+{
+    public static class BitmapConverter
+    {
+        public static Bitmap ToBitmap(this Mat src)
+        {
+            PixelFormat format = src.Channels() == 4 ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb;
+            Mat bgr = src;
+            if (src.Channels() == 1)
+            {
+                bgr = new Mat();
+                Cv2.CvtColor(src, bgr, ColorConversionCodes.GRAY2BGR);
+            }
+            Bitmap dst = new Bitmap(bgr.Cols, bgr.Rows, format);
+            BitmapData data = dst.LockBits(new Rectangle(0, 0, dst.Width, dst.Height), ImageLockMode.WriteOnly, format);
+            try
+            {
+                int rows = bgr.Rows;
+                int rowBytes = bgr.Cols * bgr.Channels();
+                byte[] row = new byte[rowBytes];
+                for (int y = 0; y < rows; y++)
+                {
+                    System.Runtime.InteropServices.Marshal.Copy(bgr.Ptr(y), row, 0, rowBytes);
+                    System.Runtime.InteropServices.Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, rowBytes);
+                }
+            }
+            finally
+            {
+                dst.UnlockBits(data);
+                if (!ReferenceEquals(bgr, src))
+                {
+                    bgr.Dispose();
+                }
+            }
+            return dst;
+        }
+
+        public static Mat ToMat(Bitmap src)
+        {
+            bool alpha = Image.IsAlphaPixelFormat(src.PixelFormat);
+            PixelFormat format = alpha ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb;
+            Mat dst = new Mat(src.Height, src.Width, alpha ? MatType.CV_8UC4 : MatType.CV_8UC3);
+            BitmapData data = src.LockBits(new Rectangle(0, 0, src.Width, src.Height), ImageLockMode.ReadOnly, format);
+            try
+            {
+                int rowBytes = src.Width * dst.Channels();
+                byte[] row = new byte[rowBytes];
+                for (int y = 0; y < src.Height; y++)
+                {
+                    System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, rowBytes);
+                    System.Runtime.InteropServices.Marshal.Copy(row, 0, dst.Ptr(y), rowBytes);
+                }
+            }
+            finally
+            {
+                src.UnlockBits(data);
+            }
+            return dst;
+        }
+    }
+}
