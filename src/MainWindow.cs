@@ -46,7 +46,7 @@ namespace GalbeLor
                        proxyStruct.Enable = Convert.ToBoolean(proxyObj.Enable.ToString());
                        proxyStruct.Address = (string)proxyObj.Address.ToString();
                        proxyStruct.Username = (string)proxyObj.Username.ToString();
-                       proxyStruct.Password = (string)ENCRYTION.Decrypt(proxyObj.Password.ToString(), "PROXY_PASSWORD_KEY_PLACEHOLDER");
+                       proxyStruct.Password = (string)ENCRYTION.Decrypt(proxyObj.Password.ToString(), "PASSPHRASE_PLACEHOLDER");
                        proxyStruct.Port = (int)int.Parse(proxyObj.Port.ToString());
 
                     }
