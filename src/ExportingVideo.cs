@@ -293,7 +293,7 @@ namespace GalbeLor
                             }
                         }
                         // Progress is clamped to 100 and reported once per frame, after any write.
-                        Progress = (int)Math.Round((double)(TmpFrmNumber * 100 / TotalClipedFrames), MidpointRounding.AwayFromZero);
+                        Progress = (int)Math.Round((double)((TmpFrmNumber + 1) * 100 / TotalClipedFrames), MidpointRounding.AwayFromZero);
                         if (Progress > 100)
                         {
                             Progress = 100;
