@@ -12,32 +12,22 @@ namespace OpenCvSharp.Extensions
         public static Bitmap ToBitmap(this Mat src)
         {
             PixelFormat format = src.Channels() == 4 ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb;
-            Mat bgr = src;
-            if (src.Channels() == 1)
-            {
-                bgr = new Mat();
-                Cv2.CvtColor(src, bgr, ColorConversionCodes.GRAY2BGR);
-            }
-            Bitmap dst = new Bitmap(bgr.Cols, bgr.Rows, format);
+            Bitmap dst = new Bitmap(src.Cols, src.Rows, format);
             BitmapData data = dst.LockBits(new Rectangle(0, 0, dst.Width, dst.Height), ImageLockMode.WriteOnly, format);
             try
             {
-                int rows = bgr.Rows;
-                int rowBytes = bgr.Cols * bgr.Channels();
+                int rows = src.Rows;
+                int rowBytes = src.Cols * src.Channels();
                 byte[] row = new byte[rowBytes];
                 for (int y = 0; y < rows; y++)
                 {
-                    System.Runtime.InteropServices.Marshal.Copy(bgr.Ptr(y), row, 0, rowBytes);
+                    System.Runtime.InteropServices.Marshal.Copy(src.Ptr(y), row, 0, rowBytes);
                     System.Runtime.InteropServices.Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, rowBytes);
                 }
             }
             finally
             {
                 dst.UnlockBits(data);
-                if (!ReferenceEquals(bgr, src))
-                {
-                    bgr.Dispose();
-                }
             }
             return dst;
         }

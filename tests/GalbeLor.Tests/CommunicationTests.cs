@@ -10,7 +10,7 @@ namespace GalbeLor.Tests
     public class CommunicationTests
     {
         [Fact]
-        public void Run_WithTheServerOutOfReach_AnswersEachRequestTypeWithConnectionError()
+        public async Task Run_WithTheServerOutOfReach_AnswersEachRequestTypeWithConnectionError()
         {
             // The proxy setting points at a listener on this machine that closes every connection.
             TcpListener refusing = new TcpListener(IPAddress.Loopback, 0);
@@ -54,7 +54,7 @@ namespace GalbeLor.Tests
             finally
             {
                 refusing.Stop();
-                closer.Wait();
+                await closer;
             }
             Assert.True(accepted >= events.Length);
         }
