@@ -379,7 +379,7 @@ namespace GalbeLor {
         private void ExportCompleteSlot(object sender, EventArgs e) {
             try {
                 this.Dispatcher.Invoke(() => {
-                    if (CheckBox_ImportAudio.IsChecked == true && ImportVideoType != 2 && !string.IsNullOrEmpty(ExportURL) && File.Exists(TempVideoFilename + ".wav")) {
+                    if (CheckBox_ImportAudio.IsChecked == true && ImportVideoType != 2 && !string.IsNullOrEmpty(ExportURL) && File.Exists(BasePath + "/" + TempVideoFilename + ".wav")) {
                         if (waitingBarObj != null) {
                             waitingBarObj.Close();
                         }

@@ -496,9 +496,10 @@ namespace GalbeLor
             // overwrites the output.
             var args = " -i \"" + inputvideo + "\" -i \"" + TempVideoFilename + ".wav\"   -c:v copy -c:a copy -map 0:0 -map 1:0 \"" + outputvideo + "\" -y";
             fileProcess = new Process();
-            fileProcess.StartInfo.FileName = string.Format("avconv/avconv.exe");
+            fileProcess.StartInfo.FileName = string.Format("{0}/avconv/avconv.exe", BasePath);
             fileProcess.StartInfo.Arguments = args;
-            // The relative encoder path and the temp file names resolve against BasePath.
+            // The encoder path is built from BasePath, and the relative temp file names resolve
+            // against it as the working folder.
             fileProcess.StartInfo.WorkingDirectory = BasePath;
             fileProcess.StartInfo.RedirectStandardOutput = true;
             fileProcess.StartInfo.RedirectStandardError = true;
@@ -599,7 +600,7 @@ namespace GalbeLor
             }
             fileProcess = new Process();
 
-            fileProcess.StartInfo.FileName = string.Format("avconv/avconv.exe");
+            fileProcess.StartInfo.FileName = string.Format("{0}/avconv/avconv.exe", BasePath);
             fileProcess.StartInfo.Arguments = args;
             fileProcess.StartInfo.WorkingDirectory = BasePath;
             fileProcess.StartInfo.RedirectStandardOutput = true;
@@ -629,7 +630,7 @@ namespace GalbeLor
             // This replaces fileProcess, so the field holds the probe process until
             // ConvertFileThread starts the encoder.
             fileProcess = new Process();
-            fileProcess.StartInfo.FileName = string.Format("avconv/avprobe.exe");
+            fileProcess.StartInfo.FileName = string.Format("{0}/avconv/avprobe.exe", BasePath);
             fileProcess.StartInfo.Arguments = " -v 0 -show_streams -show_stream_entry width,height,codec_type,codec_long_name " +
                                               "\"" + inputvideo;
             fileProcess.StartInfo.WorkingDirectory = BasePath;
