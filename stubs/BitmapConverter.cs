@@ -1,7 +1,6 @@
 // Stand-in for OpenCvSharp.Extensions.BitmapConverter (package OpenCvSharp4.Extensions, not served
 // from the package source used here): the two calls the program makes, copying pixels between a
 // System.Drawing.Bitmap (24 or 32 bits per pixel) and a Mat (CV_8UC3 or CV_8UC4).
-using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 
@@ -16,14 +15,8 @@ namespace OpenCvSharp.Extensions
             BitmapData data = dst.LockBits(new Rectangle(0, 0, dst.Width, dst.Height), ImageLockMode.WriteOnly, format);
             try
             {
-                int rows = src.Rows;
-                int rowBytes = src.Cols * src.Channels();
-                byte[] row = new byte[rowBytes];
-                for (int y = 0; y < rows; y++)
-                {
-                    System.Runtime.InteropServices.Marshal.Copy(src.Ptr(y), row, 0, rowBytes);
-                    System.Runtime.InteropServices.Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, rowBytes);
-                }
+                using Mat pixels = Mat.FromPixelData(src.Rows, src.Cols, src.Type(), data.Scan0, data.Stride);
+                src.CopyTo(pixels);
             }
             finally
             {
@@ -40,13 +33,8 @@ namespace OpenCvSharp.Extensions
             BitmapData data = src.LockBits(new Rectangle(0, 0, src.Width, src.Height), ImageLockMode.ReadOnly, format);
             try
             {
-                int rowBytes = src.Width * dst.Channels();
-                byte[] row = new byte[rowBytes];
-                for (int y = 0; y < src.Height; y++)
-                {
-                    System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, row, 0, rowBytes);
-                    System.Runtime.InteropServices.Marshal.Copy(row, 0, dst.Ptr(y), rowBytes);
-                }
+                using Mat pixels = Mat.FromPixelData(src.Height, src.Width, dst.Type(), data.Scan0, data.Stride);
+                pixels.CopyTo(dst);
             }
             finally
             {
