@@ -27,6 +27,7 @@ namespace GalbeLor
         public event EventHandler SigExportPercent = delegate { };
         public event EventHandler SigExportComplete = delegate { };
         public bool StopThread { get; set; }
+        public Exception ExportError { get; private set; }
         public Dictionary<int, List<ManualBlur>> ManualBlurObj { get; set; }
 
         private OpenCvSharp.VideoCapture vid = new OpenCvSharp.VideoCapture();
@@ -112,6 +113,7 @@ namespace GalbeLor
         {
             OpenCvSharp.VideoWriter VidWriter = null;
             StopThread = false;
+            ExportError = null;
 
             int Img_width = -1;
             int Img_height = -1;
@@ -135,7 +137,7 @@ namespace GalbeLor
             }
             else if (Export_codec == "MJPEG")
             {
-                FourCC = OpenCvSharp.VideoWriter.FourCC('M', 'P', 'E', 'G');
+                FourCC = OpenCvSharp.VideoWriter.FourCC('M', 'J', 'P', 'G');
             }
             else if (Export_codec == "IYUV")
             {
@@ -312,15 +314,17 @@ namespace GalbeLor
                     vid.Release();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExportError = ex;
             }
             if ((VidWriter != null) && (VidWriter.IsOpened()))
             {
                 VidWriter.Dispose();
             }
             VidWriter = null;
-            // A stopped export does not raise SigExportComplete. A finished or failed one does.
+            // A stopped export does not raise SigExportComplete. A finished or failed one does; a
+            // failed one leaves its exception in ExportError.
             if (!StopThread)
             {
                 SigExportComplete?.Invoke(this, EventArgs.Empty);
@@ -367,7 +371,7 @@ namespace GalbeLor
                 // Full-body mode blurs the whole moving region instead of skin only. Three
                 // dilations with a BlurSize square grow it by 3 x (BlurSize-1)/2 pixels per side,
                 // so BlurSize 7 gives 9 pixels.
-                mask = ycrcb_img & 1;
+                ycrcb_img.CopyTo(mask);
                 Mat element = Cv2.GetStructuringElement(MorphShapes.Rect, new Size(_sizeOfBlur, _sizeOfBlur));
                 Cv2.Dilate(mask, mask, element, null, 1);
                 Cv2.Dilate(mask, mask, element, null, 1);
@@ -380,7 +384,7 @@ namespace GalbeLor
                 OpenCvSharp.Mat bgr_img = new OpenCvSharp.Mat();
                 OpenCvSharp.Mat _fgResized = new OpenCvSharp.Mat();
                 _foreGround.ConvertTo(bgr_img, MatType.CV_8UC3);
-                Cv2.CvtColor(bgr_img, _fgResized, ColorConversionCodes.RGB2YCrCb);
+                Cv2.CvtColor(bgr_img, _fgResized, ColorConversionCodes.BGR2YCrCb);
                 // This smooths chroma noise before the per-pixel test, so isolated pixels are less
                 // likely to flip class.
                 Cv2.GaussianBlur(_fgResized, _fgResized, new Size(7, 7), 1, 1);
@@ -391,16 +395,18 @@ namespace GalbeLor
                     for (int colindex = 0; colindex < _fgResized.Cols; colindex++)
                     {
                         Vec3b color = indexer[rowindex, colindex];
-                        // After RGB2YCrCb, channel 1 is Cr and channel 2 is Cb. A pixel inside the
+                        // After BGR2YCrCb, channel 1 is Cr and channel 2 is Cb. A pixel inside the
                         // five line bounds in the Cb-Cr plane, with Cb strictly between 85 and
-                        // 255, is painted black as skin. All others are painted white.
-                        if ((color[1] <= ((1.5862 * color[2]) + 20)) && (color[1] >= ((0.345 * color[2]) + 83.8069)) && (color[1] >= (-4.5652 * color[2] + 234.5652)) && (color[1] <= (-1.15 * color[2] + 301.75)) && (color[1] <= (-2.2857 * color[2] + 432.85)) && (color[2] > 85) && (color[2] < 255))
+                        // 255, is painted black as skin. All others are painted white. Pixels
+                        // outside the motion blobs are zero, and black (Y 0, Cr and Cb 128) lies
+                        // inside the bounds, so Y must be above 0.
+                        if ((color[0] > 0) && (color[1] <= ((1.5862 * color[2]) + 20)) && (color[1] >= ((0.345 * color[2]) + 83.8069)) && (color[1] >= (-4.5652 * color[2] + 234.5652)) && (color[1] <= (-1.15 * color[2] + 301.75)) && (color[1] <= (-2.2857 * color[2] + 432.85)) && (color[2] > 85) && (color[2] < 255))
                         {
                             indexer[rowindex, colindex] = new Vec3b
                             {
                                 Item0 = 0,
-                                Item1 = 0,
-                                Item2 = 0
+                                Item1 = 128,
+                                Item2 = 128
                             };
                         }
                         else
@@ -408,8 +414,8 @@ namespace GalbeLor
                             indexer[rowindex, colindex] = new Vec3b
                             {
                                 Item0 = 255,
-                                Item1 = 255,
-                                Item2 = 255
+                                Item1 = 128,
+                                Item2 = 128
                             };
                         }
                     }
@@ -422,9 +428,10 @@ namespace GalbeLor
 
                 Cv2.CvtColor(_fgResized, bgr_img, ColorConversionCodes.YCrCb2RGB);
                 Cv2.CvtColor(bgr_img, ycrcb_img, ColorConversionCodes.RGB2GRAY);
-                mask = ycrcb_img & 1;
-                // An inverse threshold makes skin pixels (black above) white in the mask, which
-                // means blur, and everything else zero.
+                ycrcb_img.CopyTo(mask);
+                // Black and white in YCrCb carry neutral chroma (128), so they come back as grey 0
+                // and 255. An inverse threshold makes skin pixels (black above) white in the mask,
+                // which means blur, and everything else zero.
                 Cv2.Threshold(mask, mask, 0, 255, ThresholdTypes.BinaryInv);
 
                 bgr_img.Dispose();
@@ -565,10 +572,11 @@ namespace GalbeLor
                                 // the fraction is 0.5 and xd = 150.
                                 xd = (double)((pt1.X) * (1 - (double)(((double)i1 - x1) / ((double)i2 - x1)))
                                               + pt2.X * ((double)((double)i1 - x1) / ((double)i2 - x1)));
-                                // Y is not blended on its own. It is read off the line through pt1
-                                // and pt2, anchored at pt2. When both points share an X the slope
-                                // is taken as 0, so Y stays at pt2.Y.
-                                yd = (double)(m * ((int)xd - pt2.X) + pt2.Y);
+                                // Y is read off the line through pt1 and pt2, anchored at pt2. When
+                                // both points share an X the line is vertical, so Y is blended
+                                // like X.
+                                yd = ((pt2.X - pt1.X) != 0) ? (double)(m * ((int)xd - pt2.X) + pt2.Y)
+                                    : (double)(pt1.Y * (1 - (double)i1 / i2) + pt2.Y * ((double)i1 / i2));
                                 xtmp = (int)xd;
                                 ytmp = (int)yd;
                                 if (inverseTrack)
@@ -641,9 +649,10 @@ namespace GalbeLor
                                 rect3.X = (int)(rect1.X * (1 - (double)(((double)i1 - x1) / ((double)i2 - x1)))
                                               + rect2.X * ((double)((double)i1 - x1) / ((double)i2 - x1)));
                                 // Like the circle case, Y follows the slope from rect1 to rect2 at
-                                // the blended X, while width and height are blended linearly on
-                                // their own.
-                                rect3.Y = (int)(m * (rect3.X - rect2.X) + rect2.Y);
+                                // the blended X, or is blended when both share an X, while width
+                                // and height are blended linearly on their own.
+                                rect3.Y = ((rect2.X - rect1.X) != 0) ? (int)(m * (rect3.X - rect2.X) + rect2.Y)
+                                    : (int)(rect1.Y * (1 - (double)i1 / i2) + rect2.Y * ((double)i1 / i2));
                                 rect3.Width = (int)(rect1.Width * (1 - (double)(((double)i1 - x1) / ((double)i2 - x1)))
                                               + rect2.Width * ((double)((double)i1 - x1) / ((double)i2 - x1)));
                                 rect3.Height = (int)(rect1.Height * (1 - (double)(((double)i1 - x1) / ((double)i2 - x1)))

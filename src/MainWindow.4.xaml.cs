@@ -41,7 +41,7 @@ namespace GalbeLor {
                 } else {
                     byte[] str = Convert.FromBase64String(responseData);
                     string[] data = System.Text.Encoding.UTF8.GetString(str).Split(";");
-                    if (data.Length > 0) {
+                    if (data[0] != "Data Not Found") {
                         if (data.Length > 1 && data[1] != "") {
                             if (Regex.IsMatch(data[1], @"^(?:http:\/\/|www|https:\/\/)")) {
                                 AnalyticsData("Update Downloading", false);
@@ -242,6 +242,10 @@ namespace GalbeLor {
                 try {
                     if (!e.Cancelled && waitingBarObj != null) {
                         waitingBarObj.Close();
+                        if (e.Error != null) {
+                            CustomMessageBox("Error", e.Error.Message, 0, true);
+                            return;
+                        }
                         Process p = new Process();
                         p.StartInfo.FileName = filename;
                         p.Start();
@@ -379,7 +383,13 @@ namespace GalbeLor {
         private void ExportCompleteSlot(object sender, EventArgs e) {
             try {
                 this.Dispatcher.Invoke(() => {
-                    if (CheckBox_ImportAudio.IsChecked == true && ImportVideoType != 2 && !string.IsNullOrEmpty(ExportURL) && File.Exists(BasePath + "/" + TempVideoFilename + ".wav")) {
+                    if (exportVideoObj.ExportError != null) {
+                        if (waitingBarObj != null) {
+                            waitingBarObj.Close();
+                        }
+                        ExportURL = "";
+                        CustomMessageBox("Error", exportVideoObj.ExportError.Message, 0, true);
+                    } else if (CheckBox_ImportAudio.IsChecked == true && ImportVideoType != 2 && !string.IsNullOrEmpty(ExportURL) && File.Exists(BasePath + "/" + TempVideoFilename + ".wav")) {
                         if (waitingBarObj != null) {
                             waitingBarObj.Close();
                         }
@@ -394,8 +404,10 @@ namespace GalbeLor {
                                 File.Copy(ExportURL, tmpExport, true);
 
                                 MergeAudioFileThread(tmpExport, ExportURL);
-                            } catch {
-
+                            } catch (Exception ex) {
+                                CustomMessageBox("Error", ex.Message, 0, true);
+                                ExportCompletedFunc();
+                                return;
                             }
 
                             waitingBarObj.ShowDialog();

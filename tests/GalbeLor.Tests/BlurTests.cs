@@ -92,6 +92,29 @@ namespace GalbeLor.Tests
         }
 
         [Fact]
+        public void TracksMovingStraightDown_FollowTheKeyFrames()
+        {
+            StructSelectObject circle = new StructSelectObject(false, true, true, "", 15);
+            circle.ObjectCircle[0] = new Point(100, 40);
+            circle.FramePositions[0] = 0;
+            circle.ObjectCircle[10] = new Point(100, 200);
+            circle.FramePositions[10] = 10;
+            StructSelectObject rectangle = new StructSelectObject(false, true, false, "", 15);
+            rectangle.ObjectRects[0] = new Rect(220, 20, 40, 40);
+            rectangle.FramePositions[0] = 0;
+            rectangle.ObjectRects[10] = new Rect(220, 180, 40, 40);
+            rectangle.FramePositions[10] = 10;
+            ExportingVideo exporter = new ExportingVideo();
+            exporter.SetObjectList(new List<StructSelectObject> { circle, rectangle });
+
+            Mat between = Blur(exporter, 5, NoDetection(), false, false);
+            Assert.True(Blurred(between, new Rect(93, 113, 14, 14)));
+            Assert.True(Sharp(between, new Rect(93, 193, 14, 14)));
+            Assert.True(Blurred(between, new Rect(225, 105, 30, 30)));
+            Assert.True(Sharp(between, new Rect(225, 185, 30, 30)));
+        }
+
+        [Fact]
         public void InverseAndFullScreen_TurnWhatTheTrackCovers()
         {
             ExportingVideo exporter = new ExportingVideo();

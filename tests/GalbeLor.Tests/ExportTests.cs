@@ -22,12 +22,13 @@ namespace GalbeLor.Tests
             this.clip = clip;
         }
 
-        private static ExportingVideo Export(string source, VideoLoader loader, string destination, int status, bool fullScreen, bool unprocessed)
+        private static ExportingVideo Export(string source, VideoLoader loader, string destination, int status, bool fullScreen, bool unprocessed,
+            string codec = "XVID", int degreeOfBlur = 7)
         {
             ExportingVideo exporter = new ExportingVideo();
             exporter.SetParameters(source, destination, loader.StartingTime, loader.GetClipedFrames(), loader.GetFPS(), loader.BackgroundModel,
                 false, fullScreen, false, loader.Process_width, loader.Process_height, loader.GetExpectedFrames(),
-                new List<StructSelectObject>(), 7, 7, status, unprocessed, "XVID");
+                new List<StructSelectObject>(), 7, degreeOfBlur, status, unprocessed, codec);
             return exporter;
         }
 
@@ -100,6 +101,37 @@ namespace GalbeLor.Tests
             Rect aroundPatch = new Rect(Clip.PatchLeft(15) - 6, Clip.PatchTop - 6, Clip.PatchSize + 12, Clip.PatchSize + 12);
             Assert.True(Clip.Difference(written, source, new Rect(0, 0, Clip.Width, Clip.Height)) < 5);
             Assert.True(Clip.Difference(written, source, aroundPatch) < 5);
+        }
+
+        [Fact]
+        public void MjpegExport_WritesMotionJpeg()
+        {
+            VideoLoader loader = clip.Loader;
+            loader.StartingTime = 0;
+            loader.EndingTime = 5;
+            string destination = Path.Combine(clip.Folder, "mjpeg.avi");
+
+            Export(clip.Path, loader, destination, FullLicence, false, false, "MJPEG").Run();
+
+            using VideoCapture capture = new VideoCapture(destination);
+            Assert.Equal(VideoWriter.FourCC('M', 'J', 'P', 'G'), (int)capture.Get(VideoCaptureProperties.FourCC));
+        }
+
+        [Fact]
+        public void FailedExport_ReportsItsErrorWithTheCompletion()
+        {
+            VideoLoader loader = clip.Loader;
+            loader.StartingTime = 0;
+            loader.EndingTime = 5;
+            // The blur kernel must be odd, so an even degree fails on the first frame.
+            ExportingVideo exporter = Export(clip.Path, loader, Path.Combine(clip.Folder, "failed.avi"), FullLicence, false, false, "XVID", 8);
+            bool completed = false;
+            exporter.SigExportComplete += (sender, e) => completed = true;
+
+            exporter.Run();
+
+            Assert.True(completed);
+            Assert.NotNull(exporter.ExportError);
         }
     }
 }

@@ -81,8 +81,12 @@ namespace GalbeLor.Tests
             ExportingVideo exporter = new ExportingVideo();
             exporter.BackgroundModel = clip.Loader.BackgroundModel.Clone();
             using Mat frame = clip.Loader.GetFrame(20);
+            // A blue patch moves in too: it is no skin colour.
+            Rect blue = new Rect(220, 170, 30, 30);
+            Cv2.Rectangle(frame, blue, new Scalar(200, 80, 40), -1);
 
-            // Skin detection and full-body detection both mark the patch and nothing far off.
+            // Skin detection and full-body detection both mark the skin patch and nothing far off;
+            // only full-body detection marks the blue one.
             foreach (bool fullBody in new[] { false, true })
             {
                 Mat mask = Mat.Zeros(Clip.Height, Clip.Width, MatType.CV_8UC1);
@@ -90,6 +94,7 @@ namespace GalbeLor.Tests
 
                 Rect inside = new Rect(Clip.PatchLeft(20) + 5, Clip.PatchTop + 5, 20, 20);
                 Assert.Equal(255, Cv2.Mean(new Mat(mask, inside)).Val0);
+                Assert.Equal(fullBody ? 255 : 0, Cv2.Mean(new Mat(mask, new Rect(225, 175, 20, 20))).Val0);
                 Assert.Equal(0, Cv2.CountNonZero(new Mat(mask, new Rect(10, 10, 60, 60))));
             }
         }
