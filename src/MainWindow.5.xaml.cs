@@ -175,9 +175,9 @@ namespace GalbeLor
                                     // Y is read off the straight line through both key points at
                                     // the blended x. Example: from (100,50) to (200,150) the slope
                                     // is 1, so x = 150 gives y = 100. When both points share X,
-                                    // the slope is 0 and y equals the next key frame's Y across
-                                    // the whole gap.
-                                    y = (int)(slope * (x - nextPtSelected.Value.X) + nextPtSelected.Value.Y);
+                                    // y is blended with the same t as x.
+                                    y = (nextPtSelected.Value.X - pt.X != 0) ? (int)(slope * (x - nextPtSelected.Value.X) + nextPtSelected.Value.Y)
+                                        : (int)(pt.Y * (1 - (double)(x1 - x2) / (x0 - x2)) + nextPtSelected.Value.Y * ((x1 - x2) / (double)(x0 - x2)));
                                 }
 
                                 // The diameter scales with canvas width relative to 320. Example:
@@ -328,7 +328,8 @@ namespace GalbeLor
                                     var x0 = nextKeyframeFrameNo - currentKeyframeFrameNo;
                                     pr.X = (int)(currentKeyframe.X * (1 - (double)(x1 - x2) / (x0 - x2)) +
                                               nextKeyframe.X * ((x1 - x2) / (double)(x0 - x2)));
-                                    pr.Y = (int)(slope * (pr.X - nextKeyframe.X) + nextKeyframe.Y);
+                                    pr.Y = (nextKeyframe.X - currentKeyframe.X != 0) ? (int)(slope * (pr.X - nextKeyframe.X) + nextKeyframe.Y)
+                                        : (int)(currentKeyframe.Y * (1 - (double)(x1 - x2) / (x0 - x2)) + nextKeyframe.Y * ((x1 - x2) / (double)(x0 - x2)));
                                     // Width and height use the same t as the position, so the box
                                     // resizes linearly between key frames.
                                     pr.Width = (int)(currentKeyframe.Width * (1 - (double)(x1 - x2) / (x0 - x2)) +
@@ -380,13 +381,18 @@ namespace GalbeLor
                     }
                     // BlurVideo writes the result back into imageTmp through ref.
                     exportVideoObj.BlurVideo(ref imageTmp, mask, GaussianSize, (bool)trackingObj.inverse_track_check.IsChecked, processFullFrame, (int)previewObj.degree_of_blur_slider.Value);
+                    mask.Dispose();
                 }
 
                 VideoTracksGuiObj.previewPanel.Source = CONSTANTS.ImageSourceForBitmap(imageTmp.ToBitmap());
             }
 
             // Stores the unblurred source frame, not the preview or overlay.
+            // imageVid may be previousMImg itself, so the old frame is released after the clone.
+            imageTmp.Dispose();
+            var replacedMImg = previousMImg;
             previousMImg = imageVid.Clone();
+            replacedMImg?.Dispose();
             ImageDisplayed = true;
         }
 
@@ -587,7 +593,7 @@ namespace GalbeLor
                 if (multiHeight > 0 && multiHeight > 0)
                 {
                     //Scaling aspect ratio is different
-                    var ratio = (double)multiHeight / multiWidth;
+                    var ratio = ((double)multiWidth / multiHeight).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                     if (CheckBox_ImportAudio.IsChecked == true)
                         args = " -i \"" + inputvideo + "\" -c:v \"mpeg4\" -an -r 5 -s " + multiWidth + "x" + multiHeight +
@@ -640,8 +646,10 @@ namespace GalbeLor
             fileProcess.StartInfo.CreateNoWindow = true;
             fileProcess.EnableRaisingEvents = true;
             fileProcess.Start();
-            fileProcess.WaitForExit();
+            // Both pipes are drained before waiting, so a full pipe can't block the probe.
+            fileProcess.BeginErrorReadLine();
             var output = fileProcess.StandardOutput.ReadToEnd();
+            fileProcess.WaitForExit();
 
             if (!string.IsNullOrEmpty(output) && output.Length != 0)
             {

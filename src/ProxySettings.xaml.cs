@@ -57,10 +57,13 @@ namespace GalbeLor
             //Assigning and checking the values from textbox
             string p1 = Proxy_Password.Password;
             ProxySettingsStruct proxyStruct;
-            // An empty port falls back to 80.
+            // An empty port falls back to 80; a port that is no whole number is refused.
             int port = 80;
-            if (!string.IsNullOrEmpty(this.Proxy_Port.Text))
-                port = Convert.ToInt32(this.Proxy_Port.Text.ToString());
+            if (!string.IsNullOrEmpty(this.Proxy_Port.Text) && !int.TryParse(this.Proxy_Port.Text, out port))
+            {
+                MessageBox.Show("Please enter a valid port number", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             {
                 proxyStruct = new ProxySettingsStruct(this.Proxy_Enable.IsChecked.Value, this.Proxy_Address.Text, port,
                 this.Proxy_Username.Text, p1);

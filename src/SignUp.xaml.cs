@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.IO;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json;
 
 namespace GalbeLor
 {
@@ -103,7 +104,7 @@ namespace GalbeLor
             }
 
             //Check the password
-            if (SignUp_password.Password.Length < 8)
+            if (SignUp_password.Password.Trim().Length < 8)
             {
                 MessageBox.Show("Password should be 8 character long", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -129,9 +130,9 @@ namespace GalbeLor
             string tmp_post_code = SignUp_post_code.Text.Trim();
             string tmp_phone = SignUp_phone.Text.Trim();
             
-            //JSON string to include all the user input values
-            tmp_JsonString =  "{\"signup\":{\"first_name\":\"" + first_name + "\",\"last_name\":\"" + last_name + "\",\"phone_number\":\"" + tmp_phone + "\",\"company_name\":\"" + company_name + "\",\"billing_address\":\"" + SignUp_billing_address.Text.Trim() + "\",\"post_code\":\"" + tmp_post_code + "\",\"country\":\"" + SignUp_combo_countries.SelectedItem.ToString().Trim()
-            		+ "\",\"user_name\":\"" + tmp_email.ToLower() + "\",\"pass\":\"" + SignUp_password.Password.Trim() + "\",\"mac\":\"" + "" + "\"}}";
+            //JSON string to include all the user input values; JsonConvert.ToString quotes and escapes each one
+            tmp_JsonString =  "{\"signup\":{\"first_name\":" + JsonConvert.ToString(first_name) + ",\"last_name\":" + JsonConvert.ToString(last_name) + ",\"phone_number\":" + JsonConvert.ToString(tmp_phone) + ",\"company_name\":" + JsonConvert.ToString(company_name) + ",\"billing_address\":" + JsonConvert.ToString(SignUp_billing_address.Text.Trim()) + ",\"post_code\":" + JsonConvert.ToString(tmp_post_code) + ",\"country\":" + JsonConvert.ToString(SignUp_combo_countries.SelectedItem.ToString().Trim())
+            		+ ",\"user_name\":" + JsonConvert.ToString(tmp_email.ToLower()) + ",\"pass\":" + JsonConvert.ToString(SignUp_password.Password.Trim()) + ",\"mac\":\"" + "" + "\"}}";
             
             // This is set before the event fires so subscribers can read it. It is a query
             // fragment where every pair starts with '&'.
@@ -146,7 +147,7 @@ namespace GalbeLor
         {
             Process.Start(new ProcessStartInfo
             {
-                FileName = Path.GetDirectoryName(e.Uri.AbsoluteUri),
+                FileName = e.Uri.AbsoluteUri,
                 UseShellExecute = true,
                 Verb = "open"
             });

@@ -240,7 +240,8 @@ namespace GalbeLor
             {
                 SigAnalyticData?.Invoke("Full Screen UnChecked", false);
                 blur_current_track_check.IsChecked = false;
-                blur_current_track_check.IsEnabled = true;
+                // As in Reset, blur can only be changed while no track is saved.
+                blur_current_track_check.IsEnabled = SelectedObjList.Count == 0;
             }
         }
 

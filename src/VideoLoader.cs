@@ -234,13 +234,13 @@ namespace GalbeLor
             }
             VideoFPS = timeperFrames;
 
-            _AttrVid.Set(VideoCaptureProperties.FrameCount, 1);
+            _AttrVid.Set(VideoCaptureProperties.PosFrames, 1);
             // If the first read gave no image, one more read is tried before the size is taken.
             if (img.Rows == 0 || img.Cols == 0)
             {
                 if (dframes > 1)
                 {
-                    _AttrVid.Set(VideoCaptureProperties.FrameCount, dframes - 1);
+                    _AttrVid.Set(VideoCaptureProperties.PosFrames, dframes - 1);
                 }
                 _AttrVid.Read(img);
 

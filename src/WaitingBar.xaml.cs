@@ -36,12 +36,11 @@ namespace GalbeLor
             base.OnClosed(e);
         }
         /// <summary>
-        /// Closing is never cancelled. Because OnClosed raises SigCloseWaitingBar too, handlers run
-        /// twice per close.
+        /// Closing is never cancelled. SigCloseWaitingBar is raised once, by OnClosed.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            SigCloseWaitingBar?.Invoke(this, EventArgs.Empty);
+            base.OnClosing(e);
         }
         public void SetWindowTitle(string heading)
         {
@@ -58,6 +57,7 @@ namespace GalbeLor
         public void Reset()
         {
             this._progressbar.IsIndeterminate = false;
+            this._progressbar.Value = 0;
             this._progress_text.Text = "0%";
             this.isExit = false;
         }
