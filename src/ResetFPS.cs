@@ -89,6 +89,11 @@ namespace GalbeLor
                 vid.Release();
             }
                 #endregion
+            // A stopped copy is incomplete: no completion is signalled and the input stays.
+            if (StopThread)
+            {
+                return;
+            }
                 // Raised after both handles are released and before the input is deleted.
                 if (SigResetCompleted != null)
                 SigResetCompleted(this, EventArgs.Empty);

@@ -152,7 +152,7 @@ namespace GalbeLor
             }
             if (waitingBarObj != null)
             {
-                waitingBarObj.SigCloseWaitingBar -= ExportCancelSlot;
+                waitingBarObj.SigCloseWaitingBar -= ResetFPSCompleteSlot;
                 waitingBarObj.Close();
             }
 
@@ -198,8 +198,9 @@ namespace GalbeLor
         }
 
         /// <summary>
-        /// Handles both normal completion and closing of the waiting bar; any exception, including
-        /// one from a SigCompletePath subscriber, is swallowed.
+        /// Handles both normal completion and closing of the waiting bar; only completion, raised by
+        /// ResetFPS, reports the path. Any exception, including one from a SigCompletePath
+        /// subscriber, is swallowed.
         /// </summary>
         private void ResetFPSCompleteSlot(Object sender, EventArgs e)
         {
@@ -214,7 +215,10 @@ namespace GalbeLor
                     {
                         OutputVideo.Release();
                     }
-                    SigCompletePath?.Invoke(ResetFPSOutputPath);
+                    if (sender == ResetFPSObj)
+                    {
+                        SigCompletePath?.Invoke(ResetFPSOutputPath);
+                    }
                     // This raises OnWindowClosing.
                     this.Close();
                 });
@@ -305,6 +309,9 @@ namespace GalbeLor
             {
                 if (WinForms.MessageBox.Show("Do you want to save recording ?", "Unsaved Recording", WinForms.MessageBoxButtons.YesNo, WinForms.MessageBoxIcon.Question) == WinForms.DialogResult.Yes)
                 {
+                    // As Stop does: no tick may reopen the temp file while it is re-timed.
+                    stopRecording = true;
+                    playTimer.Stop();
                     RunResettingFPS();
                 }
                 else
@@ -343,9 +350,9 @@ namespace GalbeLor
             try
             {
                 // Always captures the whole primary screen from its origin, once per tick.
-                Bitmap desktopImg = new Bitmap(WinForms.Screen.PrimaryScreen.Bounds.Width, WinForms.Screen.PrimaryScreen.Bounds.Height);
+                using Bitmap desktopImg = new Bitmap(WinForms.Screen.PrimaryScreen.Bounds.Width, WinForms.Screen.PrimaryScreen.Bounds.Height);
 
-                Graphics graphics1 = Graphics.FromImage(desktopImg);
+                using Graphics graphics1 = Graphics.FromImage(desktopImg);
 
                 graphics1.CopyFromScreen(0, 0, 0, 0, desktopImg.Size);
 
@@ -381,7 +388,9 @@ namespace GalbeLor
 
                             // Cropping to an area outside the image throws, which the catch below
                             // turns into a stop.
-                            captureimg = new Mat(captureimg, r);
+                            Mat wholeimg = captureimg;
+                            captureimg = new Mat(wholeimg, r);
+                            wholeimg.Dispose();
                         }
 
                         // Frames wider than 1024 are scaled down with the aspect ratio kept, e.g.
@@ -409,13 +418,19 @@ namespace GalbeLor
                             {
                                 if (!OutputVideo.Open(tmpOutputPath, VideoWriter.FourCC('X', 'V', 'I', 'D'), fps, new OpenCvSharp.Size(frameWidth, frameHeight), true))
                                 {
+                                    // Recording stops before the message, so no later tick opens another.
+                                    stopRecording = true;
+                                    playTimer.Stop();
+                                    Btn_Start.Visibility = Visibility.Visible;
+                                    Btn_Stop.Visibility = Visibility.Collapsed;
+                                    captureimg.Dispose();
                                     WinForms.MessageBox.Show("Don't have the permission to write file", "Error", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Error);
                                     return;
                                 }
                             }
                         }
 
-                        Mat dst = new Mat();
+                        using Mat dst = new Mat();
                         // The screen bitmap converts to a four-channel BGRA Mat, while the writer
                         // was opened for three-channel colour.
                         Cv2.CvtColor(captureimg, dst, ColorConversionCodes.BGRA2BGR);
@@ -434,6 +449,7 @@ namespace GalbeLor
                             RecordedTime = RecordedTime.Add(new TimeSpan(0, 0, 1));
                         }
                     }
+                    captureimg.Dispose();
                 }
             }
             catch (Exception msg)
@@ -452,7 +468,8 @@ namespace GalbeLor
         /// </summary>
         public void ScreenImageCanvas_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.LeftButton == MouseButtonState.Pressed)
+            // The selection is fixed while recording, since the writer's frame size is.
+            if (e.LeftButton == MouseButtonState.Pressed && stopRecording)
             {
                 System.Windows.Point diff = ScreenImage.TranslatePoint(default(System.Windows.Point), mainGrid);
                 System.Windows.Vector position = e.GetPosition(this) - diff;
@@ -486,7 +503,7 @@ namespace GalbeLor
             int diffx = (int)position.X - RecordPositionRect.Left;
             int diffy = (int)position.Y - RecordPositionRect.Top;
 
-            if (e.LeftButton == MouseButtonState.Pressed)
+            if (e.LeftButton == MouseButtonState.Pressed && stopRecording)
             {
                 if (position.X > -1 && position.Y > -1)
                 {
