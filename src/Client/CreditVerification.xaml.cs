@@ -38,9 +38,18 @@ namespace GalbeLor.Client
             VerificationPanel.Content = LicenceKeyObj;
             VerificationPanel.Visibility = Visibility.Hidden;
             Btn_Back.Visibility = Visibility.Hidden;
-            background_image.ImageSource = Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.loadcamera.GetHbitmap(),
-                     IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // The resource bitmap and its GDI handle are released once the image source is copied.
+            using (System.Drawing.Bitmap loadcamera = Properties.Resources.loadcamera)
+            {
+                IntPtr hBitmap = loadcamera.GetHbitmap();
+                background_image.ImageSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
+                         IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                DeleteObject(hBitmap);
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// Returns to the option list. The frame keeps its page and IsSignUpVisible is left

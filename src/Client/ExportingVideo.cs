@@ -38,6 +38,7 @@ namespace GalbeLor.Client
         private string Export_codec { get; set; }
         
         public bool StopThread { get; set; }
+        public Exception ExportError { get; private set; }
         private VideoOS.Platform.Item SelectedCameraItem { get; set; }
         private List<StructSelectObject> objectList;
 
@@ -148,6 +149,7 @@ namespace GalbeLor.Client
         public void Run()
         {
             StopThread = false;
+            ExportError = null;
             int frameWidth_temp = -1, frameHeight_temp = -1;
             int countThreshold = 0;
             CurrFrameNumber = 0;
@@ -161,7 +163,7 @@ namespace GalbeLor.Client
             else if (Export_codec == "WMV1")
                 fourcc = VideoWriter.FourCC('W', 'M', 'V', '1');
             else if (Export_codec == "MJPEG")
-                fourcc = VideoWriter.FourCC('M', 'P', 'E', 'G');
+                fourcc = VideoWriter.FourCC('M', 'J', 'P', 'G');
             else if (Export_codec == "IYUV")
                 fourcc = VideoWriter.FourCC('I', 'Y', 'U', 'V');
             else if (Export_codec == "MSVC")
@@ -169,9 +171,10 @@ namespace GalbeLor.Client
             else
                 fourcc = VideoWriter.FourCC('J', 'P', 'E', 'G');
             
+            BitmapVideoSource vs = null;
             try
             {
-                BitmapVideoSource vs = new BitmapVideoSource(SelectedCameraItem)
+                vs = new BitmapVideoSource(SelectedCameraItem)
                 {
                     Width = Export_width,
                     Height = Export_height
@@ -369,11 +372,15 @@ namespace GalbeLor.Client
                         CurrFrameNumber++;
                         inputImageRaw.Dispose();
                         decodeImage.Dispose();
+                        bitmap.Dispose();
                     }
                     else
                     {
                         // No frame came back, so the next pass steps forward rather than
-                        // requesting the same position again.
+                        // requesting the same position again. A step forward that brings none
+                        // means the recording has ended.
+                        if (myGoToNext)
+                            break;
                         myGoToNext = true;
                     }
                 }
@@ -382,19 +389,24 @@ namespace GalbeLor.Client
                     vs.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                ExportError = ex;
+                if (vs != null)
+                {
+                    vs.Close();
+                }
             }
 
-            // Reached after a normal end, a break or any exception swallowed above, so the writer
-            // is released and SigExportComplete raised in each case.
+            // Reached after a normal end, a break or any exception caught above, so the writer
+            // is released and SigExportComplete raised in each case; a failed run leaves its
+            // exception in ExportError.
             if ((OutputVideo != null) && (OutputVideo.IsOpened()))
                 OutputVideo.Dispose();
             OutputVideo = null;
-            // Only a run that was not stopped and produced masks marks the preview complete, which
-            // lets the next export reuse them.
-            if (!StopThread && (locMaskList.Count > 0))
+            // Only a run that was neither stopped nor failed and produced masks marks the preview
+            // complete, which lets the next export reuse them.
+            if (!StopThread && ExportError == null && (locMaskList.Count > 0))
             {
                 PreviewCompletedSet = true;
             }
@@ -453,7 +465,7 @@ namespace GalbeLor.Client
             {
                 Cv2.Resize(ForeGround, dst, new OpenCvSharp.Size(_currImageRes.Cols, _currImageRes.Rows), 0, 0, InterpolationFlags.Lanczos4);
                 Cv2.CvtColor(dst, dst, ColorConversionCodes.RGB2GRAY);
-                mask = dst & 1;
+                mask = dst;
 
                 // Three dilations widen the area by 3 × (BlurSize − 1) / 2 pixels per side, e.g. 9
                 // pixels for BlurSize 7.
@@ -468,7 +480,7 @@ namespace GalbeLor.Client
                 Mat temp2 = new Mat();
                 Mat temp = new Mat();
                 ForeGround.ConvertTo(temp2, MatType.CV_8UC3);
-                Cv2.CvtColor(temp2, temp, ColorConversionCodes.RGB2YCrCb);
+                Cv2.CvtColor(temp2, temp, ColorConversionCodes.BGR2YCrCb);
                 Cv2.GaussianBlur(temp, temp, new OpenCvSharp.Size(7, 7), 1, 1, OpenCvSharp.BorderTypes.Reflect101);
                 // image_temp shares temp's buffer, so the writes in the loop change temp, which is
                 // used after it.
@@ -478,20 +490,21 @@ namespace GalbeLor.Client
                 {
                     for (int x = 0; x < temp.Cols; ++x)
                     {
-                        // After RGB2YCrCb the channels are Y, Cr, Cb, so pixel[1] is Cr and
-                        // pixel[2] is Cb; brightness is not tested. The bounds cut a region in the
-                        // Cr–Cb plane: at Cb = 120 a pixel counts as skin when Cr lies between
-                        // about 125.2 and 158.6.
+                        // After BGR2YCrCb the channels are Y, Cr, Cb, so pixel[1] is Cr and
+                        // pixel[2] is Cb; brightness is tested only to leave out the black
+                        // (Y 0, Cr and Cb 128) outside the foreground, which lies inside the
+                        // bounds. The bounds cut a region in the Cr–Cb plane: at Cb = 120 a pixel
+                        // counts as skin when Cr lies between about 125.2 and 158.6.
                         Vec3b pixel = indexer2[y, x];
 
-                        if ((pixel[1] <= 1.5862 * pixel[2] + 20) && (pixel[1] >= 0.345 * pixel[2] + 83.8069) && (pixel[1] >= (-4.5652) * pixel[2] + 234.5652)
+                        if ((pixel[0] > 0) && (pixel[1] <= 1.5862 * pixel[2] + 20) && (pixel[1] >= 0.345 * pixel[2] + 83.8069) && (pixel[1] >= (-4.5652) * pixel[2] + 234.5652)
                             && (pixel[1] <= (-1.15) * pixel[2] + 301.75) && (pixel[1] <= (-2.2857) * pixel[2] + 432.85) && (pixel[2] > 85) && (pixel[2] < 255))
                         {
-                            indexer2[y, x] = new Vec3b(0, 0, 0);
+                            indexer2[y, x] = new Vec3b(0, 128, 128);
                         }
                         else
                         {
-                            indexer2[y, x] = new Vec3b(255, 255, 255);
+                            indexer2[y, x] = new Vec3b(255, 128, 128);
                         }
                     }
                 }
@@ -502,7 +515,8 @@ namespace GalbeLor.Client
                 }
                 Cv2.CvtColor(temp, temp2, ColorConversionCodes.YCrCb2RGB);
                 Cv2.CvtColor(temp2, dst, ColorConversionCodes.RGB2GRAY);
-                mask = dst & 1;
+                // Black and white with neutral chroma come back as grey 0 and 255.
+                mask = dst;
                 Cv2.Threshold(mask, mask, 0, 255, ThresholdTypes.BinaryInv);
             }
 
@@ -776,7 +790,9 @@ namespace GalbeLor.Client
                                 // With keyframes at 0 and 1000 ms and X 100 and 200, X is 125 at
                                 // 250 ms. Y is then taken from the line through both points.
                                 newX = (int)((pt1.X) * (1 - ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime))) + pt2.X * ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime)));
-                                newY = (int)((slope) * (newX - pt2.X) + pt2.Y);
+                                // When both points share an X, Y is interpolated in time like X.
+                                newY = ((pt2.X - pt1.X) != 0) ? (int)((slope) * (newX - pt2.X) + pt2.Y)
+                                    : (int)(pt1.Y * (1 - ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime))) + pt2.Y * ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime)));
 
                                 if (inverseTrack)
                                 {
@@ -838,7 +854,8 @@ namespace GalbeLor.Client
                                 int i_endTime = (int)((tmpDate2 - tmpDate).TotalMilliseconds);
 
                                 newRect.X = (int)((p1.X) * (1 - ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime))) + p2.X * ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime)));
-                                newRect.Y = (int)((slope) * (newRect.X - p2.X) + p2.Y);
+                                newRect.Y = ((p2.X - p1.X) != 0) ? (int)((slope) * (newRect.X - p2.X) + p2.Y)
+                                    : (int)(p1.Y * (1 - ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime))) + p2.Y * ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime)));
                                 // Width and height use the same time fraction as X.
                                 newRect.Width = (int)(p1.Width * (1 - ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime))) + p2.Width * ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime)));
                                 newRect.Height = (int)(p1.Height * (1 - ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime))) + p2.Height * ((double)(i_currentTime - i_startTime) / (double)(i_endTime - i_startTime)));

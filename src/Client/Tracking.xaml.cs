@@ -36,10 +36,16 @@ namespace GalbeLor.Client
             SelectedObjList = new List<StructSelectObject>();
             clear_btn.Visibility = Visibility.Hidden;
             undo_btn.Visibility = Visibility.Hidden;
-            facitlogo.ImageSource = Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.facitlogo.GetHbitmap(),
+            // The GDI handle is released once the image source is copied from it.
+            IntPtr hBitmap = Properties.Resources.facitlogo.GetHbitmap();
+            facitlogo.ImageSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                      IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
             facitlogo.Stretch = System.Windows.Media.Stretch.Uniform;
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// The name is taken from the count before adding, so saved tracks are labelled "Track :
@@ -373,6 +379,8 @@ namespace GalbeLor.Client
                         // recorded time, plus slots left over from the previous sequence. For
                         // example, 30000 of 60000 ms with i = 0 gives ceil(25) = 25 frames.
                         int targetcount = (int)Math.Ceiling((milliseconds / TotalMilliseconds) * BGFRAMES + i);
+                        // The leftover slots are used up here; only this sequence can leave new ones.
+                        i = 0;
                         // Sample spacing within the sequence. For example, 30000 ms over 25 frames
                         // is 1200 ms.
                         int increasetime = (int)Math.Ceiling(milliseconds / targetcount);
@@ -494,6 +502,10 @@ namespace GalbeLor.Client
             }
             catch(Exception e)
             {
+                // As in the program's own loader, completion is still signalled, and
+                // BackgroundModel may still be the black image.
+                BgImageSet = true;
+                SigBgImageCompleted(this, EventArgs.Empty);
             }
         }
 
@@ -579,8 +591,8 @@ namespace GalbeLor.Client
                 double milliseconds = (itemendtime - itemstarttime).TotalMilliseconds;
                 double seconds = (itemendtime - itemstarttime).TotalSeconds;
                 TotalMilliseconds += milliseconds;
-                // Adds up to seconds × 5 timestamps 250 ms apart, stopping past EndingTime. For
-                // example, a 2 s sequence adds at most 10.
+                // Adds up to seconds × 5 timestamps 200 ms apart, stopping past EndingTime. For
+                // example, a 2 s sequence adds at most 10, all within the sequence.
                 for (int index = 0; index < seconds * 5; index++)
                 {
                     if (StopThread)
@@ -593,7 +605,7 @@ namespace GalbeLor.Client
                         break;
                     }
                     FramesList.Add(itemstarttime);
-                    itemstarttime = itemstarttime.AddMilliseconds(250);
+                    itemstarttime = itemstarttime.AddMilliseconds(200);
                 }
 
             }

@@ -27,8 +27,7 @@ namespace GalbeLor.Client
         }
 
         /// <summary>
-        /// SigCloseWaitingBar is raised from both OnClosing and OnClosed, so a normal close
-        /// notifies subscribers twice. Handlers must allow that.
+        /// SigCloseWaitingBar is raised once per close, from OnClosed.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
@@ -38,7 +37,7 @@ namespace GalbeLor.Client
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            SigCloseWaitingBar(this, EventArgs.Empty);
+            base.OnClosing(e);
         }
 
         public void SetWindowTitle(string heading)
@@ -55,6 +54,7 @@ namespace GalbeLor.Client
         public void Reset()
         {
             _progressbar.IsIndeterminate = false;
+            _progressbar.Value = 0;
             _progress_text.Text = "0%";
             isExit = false;
         }
