@@ -227,7 +227,7 @@ namespace GalbeLor
                                     Img = ImgOrg.Clone();
                                 }
                                 //step 1 (detect the full object)
-                                OpenCvSharp.Mat bgMask = (OpenCvSharp.Mat)OpenCvSharp.Mat.Zeros(Img_height, Img_width, OpenCvSharp.MatType.CV_8UC1);
+                                OpenCvSharp.Mat bgMask = OpenCvSharp.Mat.Zeros(Img_height, Img_width, OpenCvSharp.MatType.CV_8UC1);
                                 if (!FullScreenBlur)   //only process if the full screen should not be blurred
                                 {
                                     ProcessFrame(Img, BlurSize, FullBodyBlur, ref bgMask);
@@ -443,8 +443,8 @@ namespace GalbeLor
 
         private Mat ExtractForeground_resized(Mat _currImageRes, int _sizeOfBlur)
         {
-            OpenCvSharp.Mat foreground = (OpenCvSharp.Mat)OpenCvSharp.Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, _currImageRes.Type());
-            OpenCvSharp.Mat cleanMask2 = (OpenCvSharp.Mat)OpenCvSharp.Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, OpenCvSharp.MatType.CV_8UC1);
+            OpenCvSharp.Mat foreground = OpenCvSharp.Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, _currImageRes.Type());
+            OpenCvSharp.Mat cleanMask2 = OpenCvSharp.Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, OpenCvSharp.MatType.CV_8UC1);
             OpenCvSharp.Mat _currImageResized = _currImageRes.Clone();
             OpenCvSharp.Mat _bgImageResized = BackgroundModel.Clone();
             if ((_bgImageResized.Cols != _currImageRes.Cols) || (_bgImageResized.Rows != _currImageRes.Rows))
@@ -483,7 +483,7 @@ namespace GalbeLor
                 Cv2.Resize(cleanMask, cleanMask, new Size(_currImageRes.Cols, _currImageRes.Rows), 0, 0, InterpolationFlags.Lanczos4);
             }
             Cv2.Threshold(cleanMask, cleanMask, 0, 255, ThresholdTypes.Binary);
-            OpenCvSharp.Mat currImageResTmp = (OpenCvSharp.Mat)OpenCvSharp.Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, _currImageRes.Type());
+            OpenCvSharp.Mat currImageResTmp = OpenCvSharp.Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, _currImageRes.Type());
             // The result is the current frame with everything outside the motion blobs set to
             // zero, which is what the skin or body test works on.
             _currImageRes.CopyTo(currImageResTmp, cleanMask);
@@ -558,7 +558,7 @@ namespace GalbeLor
                                 int radius = (int)Math.Ceiling(objectList[ObjectIndex].Circle_radius * s_width);
                                 if ((pt2.X - pt1.X) != 0)
                                 {
-                                    m = (double)(pt2.Y - pt1.Y) / (double)(pt2.X - pt1.X);
+                                    m = (double)(pt2.Y - pt1.Y) / (pt2.X - pt1.X);
                                 }
                                 else
                                 {
@@ -637,7 +637,7 @@ namespace GalbeLor
                                 OpenCvSharp.Rect rect3 = new OpenCvSharp.Rect(0, 0, 0, 0);
                                 if ((rect2.X - rect1.X) != 0)
                                 {
-                                    m = (double)(rect2.Y - rect1.Y) / (double)(rect2.X - rect1.X);
+                                    m = (double)(rect2.Y - rect1.Y) / (rect2.X - rect1.X);
                                 }
                                 else
                                 {

@@ -32,9 +32,9 @@ namespace GalbeLor
                     }
                     catch { }
 
-                    string proxySettingsText = (string)jsonResult.Settings.ProxySettings.ToString();
-                    string blur_index = (string)jsonResult.AdvanceSettings.BlurSize.ToString();
-                    string degree_of_blur = (string)jsonResult.AdvanceSettings.DegreeOfBlur.ToString();
+                    string proxySettingsText = jsonResult.Settings.ProxySettings.ToString();
+                    string blur_index = jsonResult.AdvanceSettings.BlurSize.ToString();
+                    string degree_of_blur = jsonResult.AdvanceSettings.DegreeOfBlur.ToString();
 
                     // The defaults are disabled, port 80. Fields are set in order, so a failure
                     // partway keeps earlier values, e.g. a bad Port keeps the decrypted password
@@ -44,8 +44,8 @@ namespace GalbeLor
                     {
                        var proxyObj = jsonResult.Settings.ProxySettings;
                        proxyStruct.Enable = Convert.ToBoolean(proxyObj.Enable.ToString());
-                       proxyStruct.Address = (string)proxyObj.Address.ToString();
-                       proxyStruct.Username = (string)proxyObj.Username.ToString();
+                       proxyStruct.Address = proxyObj.Address.ToString();
+                       proxyStruct.Username = proxyObj.Username.ToString();
                        proxyStruct.Password = (string)ENCRYTION.Decrypt(proxyObj.Password.ToString(), "PASSPHRASE_PLACEHOLDER");
                        proxyStruct.Port = (int)int.Parse(proxyObj.Port.ToString());
 

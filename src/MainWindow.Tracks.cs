@@ -334,11 +334,11 @@ namespace GalbeLor {
         /// Starts the preview slot.
         /// </summary>
         private void PreviewVideoSlot() {
-            ((System.Windows.Controls.Primitives.RangeBase)this.VideoTracksGuiObj.Preview_sliderbar).Minimum = 0;
-            ((System.Windows.Controls.Primitives.RangeBase)this.VideoTracksGuiObj.Preview_sliderbar).Maximum = this.videoLoaderObj.GetClipedFrames();
+            this.VideoTracksGuiObj.Preview_sliderbar.Minimum = 0;
+            this.VideoTracksGuiObj.Preview_sliderbar.Maximum = this.videoLoaderObj.GetClipedFrames();
             // This gives about 30 ticks. For example, 1000 frames gives a tick frequency of
             // ceil(33.3) = 34.
-            this.VideoTracksGuiObj.Preview_sliderbar.TickFrequency = Math.Ceiling((((System.Windows.Controls.Primitives.RangeBase)this.VideoTracksGuiObj.Preview_sliderbar).Maximum / 30));
+            this.VideoTracksGuiObj.Preview_sliderbar.TickFrequency = Math.Ceiling((this.VideoTracksGuiObj.Preview_sliderbar.Maximum / 30));
             this.VideoTracksGuiObj.Ending_time.Content = CONSTANTS.GetTimeString(CONSTANTS.GetTimefromFramePosition(this.videoLoaderObj.GetClipedFrames(), this.videoLoaderObj.GetFPS()));
             this.VideoTracksGuiObj.Preview_sliderbar.Value = 0;
             int number = (int)this.VideoTracksGuiObj.Preview_sliderbar.Value;

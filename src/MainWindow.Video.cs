@@ -158,7 +158,7 @@ namespace GalbeLor
                                     double slope;
                                     if (nextPtSelected.Value.X - pt.X != 0)
                                     {
-                                        slope = (double)(nextPtSelected.Value.Y - pt.Y) / (double)(nextPtSelected.Value.X - pt.X);
+                                        slope = (double)(nextPtSelected.Value.Y - pt.Y) / (nextPtSelected.Value.X - pt.X);
                                     }
                                     else
                                     {
@@ -317,7 +317,7 @@ namespace GalbeLor
                                     double slope;
                                     if (nextKeyframe.X - currentKeyframe.X != 0)
                                     {
-                                        slope = (double)(nextKeyframe.Y - currentKeyframe.Y) / (double)(nextKeyframe.X - currentKeyframe.X);
+                                        slope = (double)(nextKeyframe.Y - currentKeyframe.Y) / (nextKeyframe.X - currentKeyframe.X);
                                     }
                                     else
                                     {

@@ -150,7 +150,7 @@ namespace GalbeLor
         /// </summary>
         public Mat GetFrame(int index)
         {
-            Mat retImg = (Mat)Mat.Zeros(Process_height, Process_width, MatType.CV_8UC3);
+            Mat retImg = Mat.Zeros(Process_height, Process_width, MatType.CV_8UC3);
             try
             {
                 if (locVid.IsOpened() == false)
@@ -171,7 +171,7 @@ namespace GalbeLor
         /// </summary>
         public Mat GetNextFrame()
         {
-            Mat retImg = (Mat)Mat.Zeros(Process_height, Process_width, MatType.CV_8UC3);
+            Mat retImg = Mat.Zeros(Process_height, Process_width, MatType.CV_8UC3);
             try
             {
                 if (locVid.IsOpened() == false)
@@ -287,7 +287,7 @@ namespace GalbeLor
         {
             double videoyield = 0.0;
             this.VectorSize = this.BGFRAMES;
-            this.BackgroundModel = (Mat)Mat.Zeros(Process_height, Process_width, MatType.CV_8UC3);
+            this.BackgroundModel = Mat.Zeros(Process_height, Process_width, MatType.CV_8UC3);
             RGB = new List<Mat>();
             BgImageSet = false;
             this.StopThread = false;
@@ -307,7 +307,7 @@ namespace GalbeLor
             {
                 // Ceiling keeps the sample positions within the file, e.g. 1001 frames / 50 gives
                 // a step of 21.
-                int skipFrameCount = (int)Math.Ceiling((double)VideoFrameCount / (double)BGFRAMES);
+                int skipFrameCount = (int)Math.Ceiling((double)VideoFrameCount / BGFRAMES);
                 try
                 {
                     while (true)
@@ -407,7 +407,7 @@ namespace GalbeLor
             Mat bg = new Mat();
             if (RGB.Count > 0)
             {
-                bg = (Mat)Mat.Zeros(RGB[0].Size(), MatType.CV_8UC3);
+                bg = Mat.Zeros(RGB[0].Size(), MatType.CV_8UC3);
                 var bgIndexer = bg.GetGenericIndexer<Vec3b>();
                 int mid = (RGB.Count) / 2;
                 for (int _row = 0; _row < RGB[0].Rows; _row++)
@@ -423,7 +423,7 @@ namespace GalbeLor
                         {
                             break;
                         }
-                        Mat<Vec3b> tempMatrix = new Mat<Vec3b>((Mat)Mat.Zeros(1, RGB.Count, MatType.CV_8UC3));
+                        Mat<Vec3b> tempMatrix = new Mat<Vec3b>(Mat.Zeros(1, RGB.Count, MatType.CV_8UC3));
                         var tempMatrixIndexer = tempMatrix.GetGenericIndexer<Vec3b>();
                         for (int im_cnt = 0; im_cnt < RGB.Count; im_cnt++)
                         {

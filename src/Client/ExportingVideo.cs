@@ -278,7 +278,7 @@ namespace GalbeLor.Client
                                 inputImageRes = inputImageRaw.Clone();
                             }
 
-                            Mat outputImageRaw = (Mat)Mat.Zeros(frameHeight_temp, frameWidth_temp, MatType.CV_8UC1);
+                            Mat outputImageRaw = Mat.Zeros(frameHeight_temp, frameWidth_temp, MatType.CV_8UC1);
                             if (PreviewStatus || !PreviewCompletedSet)
                             {
                                 if (Accmdl.Empty())
@@ -421,7 +421,7 @@ namespace GalbeLor.Client
             // is then taken against that model, and skin is searched only in that foreground. On
             // cancel an all-zero mask is returned, which blurs nothing by detection. This method
             // disposes _currImageRes, so the caller must not use it afterwards.
-            Mat one_channel_mask = (Mat)Mat.Zeros(_currImageRes.Height, _currImageRes.Width, MatType.CV_8UC1);
+            Mat one_channel_mask = Mat.Zeros(_currImageRes.Height, _currImageRes.Width, MatType.CV_8UC1);
             // Accmdl is scaled in place, so it keeps the processing size for later frames.
             if (Accmdl.Cols != _currImageRes.Cols || Accmdl.Rows != _currImageRes.Rows)
             {
@@ -594,8 +594,8 @@ namespace GalbeLor.Client
         private void ExtractForeground_resized(Mat _currImageRes)
         {
 
-            Mat diffImage = (Mat)Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, _currImageRes.Type());
-            Mat DifferenceIMG = (Mat)Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, MatType.CV_8UC1);
+            Mat diffImage = Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, _currImageRes.Type());
+            Mat DifferenceIMG = Mat.Zeros(_currImageRes.Rows, _currImageRes.Cols, MatType.CV_8UC1);
 
             Mat Accmdl_temp = Accmdl.Clone();
             Mat _currImageRes1 = _currImageRes.Clone();
@@ -643,7 +643,7 @@ namespace GalbeLor.Client
 
             // ForeGround is zeroed first so nothing from the previous frame remains outside the
             // new mask.
-            ForeGround = (Mat)Mat.Zeros(ForeGround.Rows, ForeGround.Cols, ForeGround.Type());
+            ForeGround = Mat.Zeros(ForeGround.Rows, ForeGround.Cols, ForeGround.Type());
             _currImageRes.CopyTo(ForeGround, mask);
         }
 
@@ -798,7 +798,7 @@ namespace GalbeLor.Client
                                 {
                                     if (enterFlag)
                                     {
-                                        bgMask = (Mat)Mat.Zeros(bgMask.Rows, bgMask.Cols, bgMask.Type());
+                                        bgMask = Mat.Zeros(bgMask.Rows, bgMask.Cols, bgMask.Type());
                                         enterFlag = false;
                                     }
                                     Cv2.Circle(bgMask, new OpenCvSharp.Point(newX, newY), newCircleRadius, new Scalar(255, 255, 255), -1);
@@ -864,7 +864,7 @@ namespace GalbeLor.Client
                                 {
                                     if (enterFlag)
                                     {
-                                        bgMask = (Mat)Mat.Zeros(bgMask.Rows, bgMask.Cols, bgMask.Type());
+                                        bgMask = Mat.Zeros(bgMask.Rows, bgMask.Cols, bgMask.Type());
                                         enterFlag = false;
                                     }
                                     Cv2.Rectangle(bgMask, newRect, new Scalar(255, 255, 255), -1);
@@ -884,7 +884,7 @@ namespace GalbeLor.Client
 
             if (!not_blur_all)
             {
-                bgMask = (Mat)Mat.Zeros(bgMask.Rows, bgMask.Cols, bgMask.Type());
+                bgMask = Mat.Zeros(bgMask.Rows, bgMask.Cols, bgMask.Type());
             }
         }
 

@@ -48,7 +48,7 @@ namespace GalbeLor.Client
         /// </summary>
         private object UpdateProcessConfigStructReceiver(Message message, FQID destination, FQID sender)
         {
-            object data = (object)message.Data;
+            object data = message.Data;
 			if (data is StructProcessConfig)
 			{
 				StructProcessConfig _structProcessConfig = ((StructProcessConfig)data);
