@@ -656,8 +656,8 @@ namespace GalbeLor
                         double canvasSize = VideoTracksGuiObj.trackCanvas.ActualWidth;
                         Ellipse circle = new Ellipse
                         {
-                            Width = canvasSize * trackingObj.radius_slider.Value / 320 * 2,
-                            Height = canvasSize * trackingObj.radius_slider.Value / 320 * 2,
+                            Width = canvasSize * trackingObj.radius_slider.Value / CoordinateResizeWidth * 2,
+                            Height = canvasSize * trackingObj.radius_slider.Value / CoordinateResizeWidth * 2,
                             Stroke = System.Windows.Media.Brushes.White,
                             StrokeThickness = 2
                         };

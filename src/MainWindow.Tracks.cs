@@ -149,8 +149,8 @@ namespace GalbeLor {
                     Ellipse ellipse = new Ellipse();
                     // The diameter scales with the canvas width. For example, a 640-wide canvas
                     // with brush size 20 gives a diameter of 80 pixels.
-                    ellipse.Width = pWidth * 2 * this.previewObj.erase_size_slider.Value / 320;
-                    ellipse.Height = pWidth * 2 * this.previewObj.erase_size_slider.Value / 320;
+                    ellipse.Width = pWidth * 2 * this.previewObj.erase_size_slider.Value / this.CoordinateResizeWidth;
+                    ellipse.Height = pWidth * 2 * this.previewObj.erase_size_slider.Value / this.CoordinateResizeWidth;
                     ellipse.Stroke = Brushes.White;
                     ellipse.StrokeThickness = 2;
 

@@ -180,14 +180,14 @@ namespace GalbeLor
                                         : (int)(pt.Y * (1 - (double)(x1 - x2) / (x0 - x2)) + nextPtSelected.Value.Y * ((x1 - x2) / (double)(x0 - x2)));
                                 }
 
-                                // The diameter scales with canvas width relative to 320. Example:
+                                // The diameter scales with canvas width relative to CoordinateResizeWidth. Example:
                                 // width 640 and radius slider 10 give 640/320*2*10 = 40 px.
                                 var ellipse = new Ellipse
                                 {
                                     Stroke = Brushes.White,
                                     Fill = selectBackColor,
-                                    Width = TrackWidth / 320 * 2 * trackingObj.radius_slider.Value,
-                                    Height = TrackWidth / 320 * 2 * trackingObj.radius_slider.Value
+                                    Width = TrackWidth / CoordinateResizeWidth * 2 * trackingObj.radius_slider.Value,
+                                    Height = TrackWidth / CoordinateResizeWidth * 2 * trackingObj.radius_slider.Value
                                 };
                                 VideoTracksGuiObj.trackScene.Children.Add(ellipse);
 
