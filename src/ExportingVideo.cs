@@ -388,8 +388,8 @@ namespace GalbeLor
                 // This smooths chroma noise before the per-pixel test, so isolated pixels are less
                 // likely to flip class.
                 Cv2.GaussianBlur(_fgResized, _fgResized, new Size(7, 7), 1, 1);
-                OpenCvSharp.Mat<OpenCvSharp.Vec3b> Cimg = new Mat<Vec3b>(_fgResized);
-                MatIndexer<Vec3b> indexer = Cimg.GetIndexer();
+                OpenCvSharp.Mat<OpenCvSharp.Vec3b> ycrcbImg = new Mat<Vec3b>(_fgResized);
+                MatIndexer<Vec3b> indexer = ycrcbImg.GetIndexer();
                 for (int rowindex = 0; rowindex < _fgResized.Rows; rowindex++)
                 {
                     for (int colindex = 0; colindex < _fgResized.Cols; colindex++)
@@ -420,7 +420,7 @@ namespace GalbeLor
                         }
                     }
                 }
-                Cimg.Dispose();
+                ycrcbImg.Dispose();
                 if ((_fgResized.Width != _currImageRes.Cols) || (_fgResized.Height != _currImageRes.Rows))
                 {
                     Cv2.Resize(_fgResized, _fgResized, new Size(_currImageRes.Cols, _currImageRes.Rows), 0, 0, InterpolationFlags.Lanczos4);

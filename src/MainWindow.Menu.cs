@@ -220,15 +220,15 @@ namespace GalbeLor
 
                 // The loader's own trim window is saved, replaced by the slider range for this
                 // export, then put back. Later playback keeps its earlier start and end times.
-                int EVT = videoLoaderObj.EndingTime, SVT = videoLoaderObj.StartingTime;
+                int savedEndingTime = videoLoaderObj.EndingTime, savedStartingTime = videoLoaderObj.StartingTime;
 
                 videoLoaderObj.EndingTime = (int)VideoClipGuiObj.EndSlider;
                 videoLoaderObj.StartingTime = (int)VideoClipGuiObj.StartSlider;
 
                 StartVideoProcess(3, true);
 
-                videoLoaderObj.EndingTime = EVT;
-                videoLoaderObj.StartingTime = SVT;
+                videoLoaderObj.EndingTime = savedEndingTime;
+                videoLoaderObj.StartingTime = savedStartingTime;
 
                 ExportThreadStarted = false;
 

@@ -629,8 +629,8 @@ namespace GalbeLor
 
         private void GetResolution(string inputvideo, ref int width, ref int height, ref bool audio)
         {
-            var width1 = -1;
-            var height1 = -1;
+            var videoWidth = -1;
+            var videoHeight = -1;
 
 
             // This replaces fileProcess, so the field holds the probe process until
@@ -673,12 +673,12 @@ namespace GalbeLor
                             // valid one wins.
                             if(i + 2 < result.Length && result[i + 1].All(char.IsDigit) && result[i + 2].All(char.IsDigit))
                             {
-                                int number2 = Convert.ToInt32(result[i + 1]);
-                                int number3 = Convert.ToInt32(result[i + 2]);
-                                if (number3 > 0 && number2 > 0)
+                                int streamWidth = Convert.ToInt32(result[i + 1]);
+                                int streamHeight = Convert.ToInt32(result[i + 2]);
+                                if (streamHeight > 0 && streamWidth > 0)
                                 {
-                                    width1 = number2;
-                                    height1 = number3;
+                                    videoWidth = streamWidth;
+                                    videoHeight = streamHeight;
                                 }
                                 
                             }
@@ -690,8 +690,8 @@ namespace GalbeLor
 
             // Both outputs are always overwritten and stay -1 when no video stream was parsed.
             // ConvertFileThread then skips resizing.
-            height = height1;
-            width = width1;
+            height = videoHeight;
+            width = videoWidth;
             // The whole probe output is sent to analytics.
             AnalyticsData("Codec =" + output, false);
         }

@@ -55,7 +55,7 @@ namespace GalbeLor
             }
 
             //Assigning and checking the values from textbox
-            string p1 = Proxy_Password.Password;
+            string password = Proxy_Password.Password;
             ProxySettingsStruct proxyStruct;
             // An empty port falls back to 80; a port that is no whole number is refused.
             int port = 80;
@@ -66,7 +66,7 @@ namespace GalbeLor
             }
             {
                 proxyStruct = new ProxySettingsStruct(this.Proxy_Enable.IsChecked.Value, this.Proxy_Address.Text, port,
-                this.Proxy_Username.Text, p1);
+                this.Proxy_Username.Text, password);
             }
             // Subscribers get the values before the window closes.
             SigSaveSettings(proxyStruct);

@@ -201,21 +201,21 @@ namespace GalbeLor
             // A zero or missing rate becomes 1 so the division below stays finite.
             if (framePerSec <= 0)
                 framePerSec = 1;
-            // Despite its name, this is a duration in seconds (frames / rate).
-            double framesperSec = (double)dframes / framePerSec;
+            // The duration in seconds that the frame count gives at that rate.
+            double countDuration = (double)dframes / framePerSec;
 
             if (dtime <= 0)
             {
                 dtime = 1;
             }
 
-            double timeperFrames = dframes / dtime;
+            double measuredFps = dframes / dtime;
             // The lower of the measured and reported rates wins.
             if (framePerSec > 0)
             {
-                if (framePerSec < timeperFrames)
+                if (framePerSec < measuredFps)
                 {
-                    timeperFrames = framePerSec;
+                    measuredFps = framePerSec;
                 }
             }
             // Stored as the last frame index, kept at least 1.
@@ -224,15 +224,15 @@ namespace GalbeLor
                 VideoFrameCount = 1;
             VideoTotalDuration = (int)(dtime);
             // The longer of the two duration estimates is kept.
-            if (framesperSec > VideoTotalDuration)
+            if (countDuration > VideoTotalDuration)
             {
-                VideoTotalDuration = (int)(framesperSec);
+                VideoTotalDuration = (int)(countDuration);
             }
             if (VideoTotalDuration <= 0)
             {
                 VideoTotalDuration = 1;
             }
-            VideoFPS = timeperFrames;
+            VideoFPS = measuredFps;
 
             _AttrVid.Set(VideoCaptureProperties.PosFrames, 1);
             // If the first read gave no image, one more read is tried before the size is taken.
@@ -285,7 +285,7 @@ namespace GalbeLor
         /// </summary>
         public void Run()
         {
-            double videoyield = 0.0;
+            double samplePosition = 0.0;
             this.VectorSize = this.BGFRAMES;
             this.BackgroundModel = Mat.Zeros(Process_height, Process_width, MatType.CV_8UC3);
             RGB = new List<Mat>();
@@ -334,19 +334,19 @@ namespace GalbeLor
                             }
                             MaintainImgVector(img);
                             img.Dispose();
-                            videoyield += skipFrameCount;
-                            vid.Set(VideoCaptureProperties.PosFrames, videoyield);
+                            samplePosition += skipFrameCount;
+                            vid.Set(VideoCaptureProperties.PosFrames, samplePosition);
                         }
                         else
                         {
                             // An unreadable position is skipped. The loop ends once the position
                             // passes the last frame index.
-                            if (videoyield > VideoFrameCount)
+                            if (samplePosition > VideoFrameCount)
                             {
                                 break;
                             }
-                            videoyield += skipFrameCount;
-                            vid.Set(VideoCaptureProperties.PosFrames, videoyield);
+                            samplePosition += skipFrameCount;
+                            vid.Set(VideoCaptureProperties.PosFrames, samplePosition);
                         }
                     }
                 }
@@ -431,12 +431,7 @@ namespace GalbeLor
                             {
                                 break;
                             }
-                            var val1 = RGB[im_cnt].GetGenericIndexer<Vec3b>()[_row, _col];
-                            Vec3b temp = new Vec3b(0, 0, 0);
-                            temp[0] = val1[0];
-                            temp[1] = val1[1];
-                            temp[2] = val1[2];
-                            tempMatrixIndexer[0, im_cnt] = temp;
+                            tempMatrixIndexer[0, im_cnt] = RGB[im_cnt].GetGenericIndexer<Vec3b>()[_row, _col];
 
                         }
                         int kernel = tempMatrix.Cols * tempMatrix.Rows;
@@ -462,7 +457,7 @@ namespace GalbeLor
             }
             vid.Open(FileName, OpenCvSharp.VideoCaptureAPIs.ANY);
 
-            int myframes = 0;
+            int countedFrames = 0;
             while (true)
             {
                 if (this.StopThread == true)
@@ -478,19 +473,18 @@ namespace GalbeLor
                 }
                 // Example: 150 of 300 frames gives 5. It is clamped at 10 because the count can
                 // exceed the estimate.
-                int myData = (int)Math.Round(((myframes * 10.0) / VideoFrameCount), MidpointRounding.AwayFromZero);
-                if (myData > 10)
+                int progress = (int)Math.Round(((countedFrames * 10.0) / VideoFrameCount), MidpointRounding.AwayFromZero);
+                if (progress > 10)
                 {
-                    myData = 10;
+                    progress = 10;
                 }
-                SigExportPercent?.Invoke(this, new ExportingVideo.UpdateEventArgs(myData));
-                myframes = myframes + 1;
+                SigExportPercent?.Invoke(this, new ExportingVideo.UpdateEventArgs(progress));
+                countedFrames = countedFrames + 1;
                 img.Dispose();
             }
-            double tbase = vid.Get(VideoCaptureProperties.PosMsec);
-            Console.WriteLine("Total Frames" + myframes.ToString());
+            Console.WriteLine("Total Frames" + countedFrames.ToString());
 
-            VideoFrameCount = myframes;
+            VideoFrameCount = countedFrames;
             // Example: 290 frames over 10 s gives 29. The rate is only ever lowered to this.
             double framespersecond = (VideoFrameCount) / (double)(VideoTotalDuration);
 

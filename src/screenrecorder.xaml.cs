@@ -374,14 +374,14 @@ namespace GalbeLor
                         // pixels, e.g. a 1920-pixel screen shown 960 wide doubles X 100 to 200.
                         if (RecordPositionRect.Width > 0 && RecordPositionRect.Height > 0)
                         {
-                            int diff = 0;
-                            int diff2 = 0;
+                            int offsetX = 0;
+                            int offsetY = 0;
                             OpenCvSharp.Rect r = RecordPositionRect;
 
                             if (ScreenImage.ActualWidth > 0 && ScreenImage.ActualHeight > 0)
                             {
-                                r.X = (int)Math.Round((RecordPositionRect.X - diff) * desktopImg.Width / ScreenImage.ActualWidth);
-                                r.Y = (int)Math.Round((RecordPositionRect.Y - diff2) * desktopImg.Height / ScreenImage.ActualHeight);
+                                r.X = (int)Math.Round((RecordPositionRect.X - offsetX) * desktopImg.Width / ScreenImage.ActualWidth);
+                                r.Y = (int)Math.Round((RecordPositionRect.Y - offsetY) * desktopImg.Height / ScreenImage.ActualHeight);
                                 r.Width = (int)Math.Round((RecordPositionRect.Width) * desktopImg.Width / ScreenImage.ActualWidth);
                                 r.Height = (int)Math.Round((RecordPositionRect.Height) * desktopImg.Height / ScreenImage.ActualHeight);
                             }
